@@ -1,0 +1,101 @@
+using Brarenix.Bio.Service;
+using System;
+using System.Threading;
+
+namespace Brarenix.Bio.ServerService
+{
+	public class BioServerServiceEngine
+	{
+		public static bool Stopped { get; set; }
+
+		public static bool IsService { get; set; }
+
+		private static CancellationTokenSource cts { get; set; }
+
+		/// <summary>
+		/// Blocks the calling thread until Stop cancels the token; a second call while running
+		/// returns at once.
+		/// </summary>
+		public static void Start()
+		{
+			try
+			{
+				if (cts != null)
+				{
+					return;
+				}
+				cts = new CancellationTokenSource();
+				CancellationToken token = cts.Token;
+
+				Brarenix.Musketeer.Shared.RILShared.RILCommonDebug.DBG("AxTraxPro Bio Server " + "28.0.5.2" + ", IP: " + Brarenix.Musketeer.Shared.RILShared.PortListner.GetLocalIP() + " - Starting ...");
+
+				BioBootstrapService.BioBootstrap();
+
+				BioServiceHost.Instance.StartHosting();
+
+				// Waits ten seconds after hosting begins before starting the terminals manager,
+				// which gives the host time to open.
+				Thread.Sleep(10000);
+
+				var manager = Service.BioServiceLocator.Instance.Resolve<ITerminalsManager>();
+				manager.Start();
+
+				while (!token.IsCancellationRequested)
+				{
+					// This throws OperationCanceledException rather than TaskCanceledException, so
+					// it would reach the general handler and end the process with FailFast.
+					token.ThrowIfCancellationRequested();
+
+					Thread.Sleep(30000);
+
+					Brarenix.Musketeer.Shared.RILShared.RILCommonDebug.DBG($"Bio Server running ...");
+				}
+			}
+			catch (System.Threading.Tasks.TaskCanceledException e)
+			{
+				Brarenix.Musketeer.Shared.RILShared.RILCommonDebug.DBG($"Bio Server stopped ...");
+			}
+			catch (Exception ex)
+			{
+				Brarenix.Musketeer.Shared.RILShared.RILCommonDebug.ErrorLog(ex);
+				// Any startup or loop error ends the process immediately, without running finally
+				// blocks or further cleanup.
+				Environment.FailFast("Error running bio server", ex);
+			}
+
+			Stopped = true;
+		}
+
+		public static void Stop()
+		{
+			try
+			{
+				if (cts == null)
+				{
+					return;
+				}
+
+				Brarenix.Musketeer.Shared.RILShared.RILCommonDebug.DBG("WCF hosting stopping ...");
+
+				// The running loop sees this only when its next sleep ends, so Start can return up
+				// to thirty seconds after Stop.
+				cts?.Cancel();
+				cts?.Dispose();
+				cts = null;
+
+				Brarenix.Musketeer.Shared.RILShared.RILCommonDebug.DBG("AxTraxPro Bio Server " + "28.0.5.2" + ", IP: " + Brarenix.Musketeer.Shared.RILShared.PortListner.GetLocalIP() + " - Stopping ...");
+
+				var manager = Service.BioServiceLocator.Instance.Resolve<ITerminalsManager>();
+				manager.Stop();
+
+				BioServiceHost.Instance.StopHosting();
+			}
+			catch (Exception ex)
+			{
+				Brarenix.Musketeer.Shared.RILShared.RILCommonDebug.ErrorLog(ex);
+			}
+
+			Stopped = true;
+		}
+	}
+}
