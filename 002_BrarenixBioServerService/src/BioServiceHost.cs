@@ -21,7 +21,14 @@ namespace Brarenix.Bio.ServerService
 			// this host.
 			ServicePointManager.DefaultConnectionLimit = 10; //Limits to 10 connections
 			ServicePointManager.MaxServicePointIdleTime = 5; //Allow the use of idle sockets to be reused for a maximum of 5 milliseconds
-			ServicePointManager.ReusePort = true; //Allow outgoing ports to be shared
+			try
+			{
+				ServicePointManager.ReusePort = true; //Allow outgoing ports to be shared
+			}
+			catch (NotImplementedException)
+			{
+				// Mono does not implement port reuse; connections then work without it.
+			}
 		}
 
 		/// <summary>
