@@ -7,6 +7,8 @@ using Brarenix.Bio.Service;
 using Brarenix.Musketeer.Server;
 using Xunit;
 
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Tests
 {
     /// <summary>
