@@ -20,9 +20,6 @@ namespace Tests
             this.servers = servers;
         }
 
-        private static void Call(ServiceBase service, string name, params object[] args) =>
-            typeof(ServiceBase).GetMethod(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(service, args);
-
         /// <summary>
         /// The service runs the engine on its task (bootstrap, host, the manager after 10 s) until
         /// OnStop; each step reaches the event log.
@@ -30,25 +27,24 @@ namespace Tests
         [Fact]
         public void ServiceRunsTheEngineUntilStopped()
         {
-            var eventLogs = Path.Combine(Path.GetTempPath(), "bio-eventlog-" + Guid.NewGuid().ToString("N"));
-            Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", "local:" + eventLogs);
+            var eventLogs = ServiceHelpers.UseLocalEventLog();
             var service = new BioService();
             TerminalsManager.Instance.Stop();
 
             try
             {
-                Call(service, "OnStart", new object[] { new string[0] });
+                ServiceHelpers.Call(service, "OnStart", new object[] { new string[0] });
                 Thread.Sleep(11000);
                 Assert.True(BioServerServiceEngine.IsService);
                 Assert.NotNull(TerminalsManager.Instance.Settings);
-                Call(service, "OnStop");
+                ServiceHelpers.Call(service, "OnStop");
 
                 // The engine's loop sees the stop when its 30 s sleep ends; then OnStart's task logs.
                 string entries = "";
                 for (int i = 0; i < 35 && !entries.Contains("started successfully"); i++)
                 {
                     Thread.Sleep(1000);
-                    entries = string.Join("\n", Directory.GetFiles(eventLogs, "*", SearchOption.AllDirectories).Select(File.ReadAllText));
+                    entries = ServiceHelpers.EventLogEntries(eventLogs);
                 }
                 Assert.Contains("AxTraxPro Bio Server initialized successfully", entries);
                 Assert.Contains("AxTraxPro Bio Server started successfully", entries);

@@ -30,7 +30,7 @@ namespace Tests
         }
 
         private static TerminalInfo NewTerminal(TerminalFamily family, string mac, ModelType model = ModelType.BIO9000) =>
-            new TerminalInfo { Name = "door " + mac, Type = family, Model = model, NetInfo = new TerminalNetInfo { MacAddress = mac } };
+            new TerminalInfo { Type = family, Model = model, NetInfo = new TerminalNetInfo { MacAddress = mac } };
 
         [Fact]
         public void TerminalsKeepTheManagerInStep()
@@ -41,11 +41,11 @@ namespace Tests
             Assert.Equal(TerminalStatus.Offline, db.GetTerminalByID(offline.ID).Status);
             Assert.Contains(TerminalsManager.Instance.Terminals, t => t.ID == online.ID);
 
-            online.Name = "hall";
+            online.NetInfo.IPAddress = "127.0.40.1";
             Assert.True(db.UpdateTerminal(online));
             Assert.True(db.UpdateTerminalACReader(online.ID, 4));
             Assert.Equal(4, TerminalsManager.Instance.Terminals.Single(t => t.ID == online.ID).ReaderId);
-            Assert.Equal("hall", db.GetTerminals().Single(t => t.ID == online.ID).Name);
+            Assert.Equal("127.0.40.1", db.GetTerminals().Single(t => t.ID == online.ID).NetInfo.IPAddress);
             Assert.Contains(db.GetTerminalsCapacity(), c => c.TerminalID == online.ID);
 
             // The manager hears of the delete while the row can still be read.

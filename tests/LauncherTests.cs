@@ -17,17 +17,13 @@ namespace Tests
     /// </summary>
     public class LauncherTests
     {
-        private static void Call(ServiceBase service, string name, params object[] args) =>
-            typeof(ServiceBase).GetMethod(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(service, args);
-
         [Fact]
         public void ServiceRunsTheServerUntilItAcknowledgesTheStop()
         {
-            var eventLogs = Path.Combine(Path.GetTempPath(), "app-eventlog-" + Guid.NewGuid().ToString("N"));
-            Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", "local:" + eventLogs);
+            var eventLogs = ServiceHelpers.UseLocalEventLog();
             var service = new MusketeerService();
 
-            Call(service, "OnStart", new object[] { new string[0] });
+            ServiceHelpers.Call(service, "OnStart", new object[] { new string[0] });
             IDataPooling data = null;
             for (int i = 0; i < 50 && data == null; i++)
             {
@@ -38,13 +34,13 @@ namespace Tests
             Assert.True(ServerRoot.IsService);
 
             // A second run cannot open the data service while the first holds its address.
-            Call(service, "OnStart", new object[] { new string[0] });
+            ServiceHelpers.Call(service, "OnStart", new object[] { new string[0] });
             Thread.Sleep(2000);
 
-            Call(service, "OnStop");
+            ServiceHelpers.Call(service, "OnStop");
             Assert.False(ServerRoot.Stop);
 
-            var entries = string.Join("\n", Directory.GetFiles(eventLogs, "*", SearchOption.AllDirectories).Select(File.ReadAllText));
+            var entries = ServiceHelpers.EventLogEntries(eventLogs);
             Assert.Contains("MusketeerService: initialized successfully", entries);
             Assert.Contains("MusketeerService: failed to run the server " + Environment.NewLine + "System.", entries);
             Assert.Contains("MusketeerService: server stopped successfully", entries);

@@ -1,5 +1,9 @@
 using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
 using System.ServiceModel;
+using System.ServiceProcess;
 using System.Threading;
 using Brarenix.Bio.Data.Service;
 using Brarenix.Bio.ServerService;
@@ -42,6 +46,26 @@ namespace Tests
             ServerRoot.Stop = true;
             server.Join(5000);
         }
+    }
+
+    /// <summary>
+    /// Runs a service's protected handlers as the service controller does, with its event log
+    /// entries written as files under a folder (Mono's local event log).
+    /// </summary>
+    internal static class ServiceHelpers
+    {
+        public static string UseLocalEventLog()
+        {
+            var folder = Path.Combine(Path.GetTempPath(), "eventlog-" + Guid.NewGuid().ToString("N"));
+            Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", "local:" + folder);
+            return folder;
+        }
+
+        public static string EventLogEntries(string folder) =>
+            Directory.Exists(folder) ? string.Join("\n", Directory.GetFiles(folder, "*", SearchOption.AllDirectories).Select(File.ReadAllText)) : "";
+
+        public static void Call(ServiceBase service, string name, params object[] args) =>
+            typeof(ServiceBase).GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(service, args);
     }
 
     [CollectionDefinition("servers")]

@@ -15,7 +15,6 @@ namespace Brarenix.Bio.Data
     public class TerminalInfo
     {
         public int ID { get; set; }
-        public string Name { get; set; }
         public TerminalFamily Type { get; set; }
         public ModelType Model { get; set; }
         public TerminalStatus Status { get; set; }
