@@ -28,7 +28,7 @@ namespace Tests
             for (int i = 0; i < 50 && data == null; i++)
             {
                 try { data = new ChannelFactory<IDataPooling>("DataPooling").CreateChannel(); }
-                catch (CommunicationException) { Thread.Sleep(100); }
+                catch (Exception) when (i < 49) { Thread.Sleep(100); }
             }
             Assert.Equal(0, data.GetLicenseInfo().BioTerminals);
             Assert.True(ServerRoot.IsService);

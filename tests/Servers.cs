@@ -36,8 +36,19 @@ namespace Tests
         public void StartHosting()
         {
             BioServiceHost.Instance.StartHosting();
-            Thread.Sleep(1000);
-            Bio = new ChannelFactory<IBioServerService>("BioServerService").CreateChannel();
+            // The host opens on its own task; Mono's client connects when it is created.
+            for (int i = 0; i < 100; i++)
+            {
+                try
+                {
+                    Bio = new ChannelFactory<IBioServerService>("BioServerService").CreateChannel();
+                    return;
+                }
+                catch (Exception) when (i < 99)
+                {
+                    Thread.Sleep(100);
+                }
+            }
         }
 
         public void Dispose()
