@@ -55,6 +55,12 @@ namespace Brarenix.Bio.ServerService
 			{
 				Brarenix.Musketeer.Shared.RILShared.RILCommonDebug.DBG($"Bio Server stopped ...");
 			}
+			catch (ThreadAbortException) when (cts == null)
+			{
+				// Stop has run; the runtime aborts the loop's sleep as the process exits.
+				Thread.ResetAbort();
+				Brarenix.Musketeer.Shared.RILShared.RILCommonDebug.DBG($"Bio Server stopped ...");
+			}
 			catch (Exception ex)
 			{
 				Brarenix.Musketeer.Shared.RILShared.RILCommonDebug.ErrorLog(ex);
