@@ -11,6 +11,12 @@ using System.Windows.Forms;
 [assembly: SecurityPermission(SecurityAction.RequestMinimum, UnmanagedCode = true)]
 [assembly: SatelliteContractVersion("2.8.1.0")]
 [assembly: NeutralResourcesLanguage("en-US")]
+[assembly: AssemblyCompany(AxTraxProAssemblyInfo.AssemblyCompany)]
+[assembly: AssemblyProduct(AxTraxProAssemblyInfo.AssemblyProduct)]
+[assembly: AssemblyCopyright(AxTraxProAssemblyInfo.AssemblyCopyright)]
+[assembly: AssemblyVersion(AxTraxProAssemblyInfo.AssemblyVersion)]
+[assembly: AssemblyFileVersion(AxTraxProAssemblyInfo.AssemblyFileVersion)]
+[assembly: AssemblyInformationalVersion(AxTraxProAssemblyInfo.AssemblyInformationalVersion)]
 
 internal class AxTraxProAssemblyInfo
 {
