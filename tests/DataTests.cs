@@ -218,6 +218,12 @@ namespace Tests
             Assert.EndsWith(Path.Combine("Bio", "IDEMIA", "00-0C-47-00-00-01", "ma-certificate.pem"), saved.MaCertificatePath);
             Assert.Equal("certificate", File.ReadAllText(saved.MaCertificatePath));
             Assert.Null(saved.ClientCertificatePath);
+
+            // A terminal without network info is saved as it is; one the data service lacks is not.
+            terminal.NetInfo = null;
+            Assert.True(servers.Bio.UpdateTerminalOnServer(terminal));
+            Assert.Null(db.GetTerminalByID(terminal.ID).NetInfo);
+            Assert.False(servers.Bio.UpdateTerminalOnServer(new TerminalInfo { ID = 99999 }));
         }
 
         [Fact]

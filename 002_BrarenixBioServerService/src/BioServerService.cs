@@ -202,7 +202,7 @@ namespace Brarenix.Bio.ServerService
 				terminal.NetInfo.MaCertificatePath = Utils.FileBioHelper.CopyFileBio(terminal.NetInfo.MaCertificatePath, "ma-certificate.pem", terminal);
 			}
 
-			if (terminal?.NetInfo.ClientCertificatePath != null)
+			if (terminal?.NetInfo?.ClientCertificatePath != null)
 			{
 				terminal.NetInfo.ClientCertificatePath = Utils.FileBioHelper.CopyFileBio(terminal.NetInfo.ClientCertificatePath, "client-certificate.pem", terminal);
 			}
