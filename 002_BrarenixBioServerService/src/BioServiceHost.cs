@@ -98,6 +98,10 @@ namespace Brarenix.Bio.ServerService
 								this.RestartService();
 							}
 						}
+						catch (TaskCanceledException)
+						{
+							// StopHosting cancelled the delay: a normal stop, not an error.
+						}
 						catch (Exception ex)
 						{
 							RILCommonDebug.ErrorLog(ex);
