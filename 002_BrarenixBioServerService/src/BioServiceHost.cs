@@ -13,6 +13,9 @@ namespace Brarenix.Bio.ServerService
 	{
 		private CancellationTokenSource cts { get; set; } = null;
 
+		// The Faulted handler and the polling loop can restart at once, from different threads.
+		private readonly object hostLock = new object();
+
 		public static BioServiceHost Instance { get; } = new BioServiceHost();
 
 		private BioServiceHost()
@@ -36,24 +39,29 @@ namespace Brarenix.Bio.ServerService
 		/// </summary>
 		public void RestartService()
 		{
-			this.StopHosting();
-			this.StartHosting();
+			lock (this.hostLock)
+			{
+				this.StopHosting();
+				this.StartHosting();
+			}
 		}
 
 		public void StartHosting()
 		{
-			if (this.cts != null)
+			lock (this.hostLock)
 			{
-				return;
+				if (this.cts != null)
+				{
+					return;
+				}
+
+				this.cts = new CancellationTokenSource();
+				var token = this.cts.Token;
+
+				RILCommonDebug.DBG("WCF hosting starting ...");
+
+				Task.Run(() => this.RunHostWork(token), token).ConfigureAwait(false);
 			}
-
-			this.cts = new CancellationTokenSource();
-
-			RILCommonDebug.DBG("WCF hosting starting ...");
-
-			// The token is read inside the lambda, so a quick StopHosting can leave the field null
-			// before the task reads it.
-			Task.Run(() => this.RunHostWork(this.cts.Token), this.cts.Token).ConfigureAwait(false);
 		}
 
 		private async Task RunHostWork(CancellationToken token)
@@ -62,8 +70,9 @@ namespace Brarenix.Bio.ServerService
 			{
 				using (var bioServiceHost = new ServiceHost(typeof(BioServerService)))
 				{
-					// On fault the host is aborted and hosting is restarted. A new loop opens its
-					// own ServiceHost while this one exits on cancellation.
+					// On fault the host is aborted and hosting is restarted once, by whichever of
+					// this handler and the polling loop comes first. A new loop opens its own
+					// ServiceHost while this one exits on cancellation.
 					bioServiceHost.Faulted += (s, e) =>
 					{
 						try
@@ -76,7 +85,13 @@ namespace Brarenix.Bio.ServerService
 							RILCommonDebug.ErrorLog(ex);
 						}
 
-						this.RestartService();
+						lock (this.hostLock)
+						{
+							if (!token.IsCancellationRequested)
+							{
+								this.RestartService();
+							}
+						}
 					};
 
 					bioServiceHost.Open();
@@ -95,7 +110,13 @@ namespace Brarenix.Bio.ServerService
 							{
 								RILCommonDebug.DBG("Bio server host is in faulted state!");
 
-								this.RestartService();
+								lock (this.hostLock)
+								{
+									if (!token.IsCancellationRequested)
+									{
+										this.RestartService();
+									}
+								}
 							}
 						}
 						catch (TaskCanceledException)
@@ -117,22 +138,25 @@ namespace Brarenix.Bio.ServerService
 
 		public void StopHosting()
 		{
-			try
+			lock (this.hostLock)
 			{
-				if (this.cts == null)
+				try
 				{
-					return;
+					if (this.cts == null)
+					{
+						return;
+					}
+
+					RILCommonDebug.DBG("WCF hosting stopping ...");
+
+					this.cts?.Cancel();
+					this.cts?.Dispose();
+					this.cts = null;
 				}
-
-				RILCommonDebug.DBG("WCF hosting stopping ...");
-
-				this.cts?.Cancel();
-				this.cts?.Dispose();
-				this.cts = null;
-			}
-			catch (Exception ex)
-			{
-				RILCommonDebug.ErrorLog(ex);
+				catch (Exception ex)
+				{
+					RILCommonDebug.ErrorLog(ex);
+				}
 			}
 		}
 	}
