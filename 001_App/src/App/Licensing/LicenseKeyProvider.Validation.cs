@@ -246,8 +246,9 @@ namespace App.Licensing
 
         /// <summary>
         /// PKCS#1 v1.5 with SHA-256 over n, the part after the length-prefixed chunk, against o,
-        /// the chunk itself (the signature, as the activation replies and file 5 read it). A
-        /// missing key or a modulus of another size than the key's gives false.
+        /// the chunk itself (the signature, as the activation replies and
+        /// LicenseKeyHolder.ValidateLicense read it). A missing key or a modulus of another size
+        /// than the key's gives false.
         /// </summary>
         internal static bool VerifyRsaSignature(RsaKeyParameters e, byte[] n, byte[] o)
         {
