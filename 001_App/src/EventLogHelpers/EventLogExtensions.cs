@@ -2,7 +2,6 @@ using System.Diagnostics;
 using System;
 
 using Brarenix.Musketeer.Shared.RILShared;
-using skudt2ERrswiDddus0;
 
 namespace EventLogHelpers
 {

@@ -7,7 +7,6 @@ using Brarenix.Musketeer.Server;
 using Brarenix.Musketeer.Shared.RILShared;
 
 using EventLogHelpers;
-using skudt2ERrswiDddus0;
 
 namespace MusketeerServiceHost
 {
@@ -88,12 +87,12 @@ namespace MusketeerServiceHost
                 ServerRoot.Main();
 
                 RILCommonDebug.DBG(ServiceName + ASCIIConstants.DefaultMainStop, false);
-                EventLog.WriteInfo(ServiceName, ASCIIConstants.DefaultMainSuccess, EventLogEntryType.Information, EventConstants.EventCategory.Server, EventId.Info);
+                EventLog.WriteInfo(ServiceName, ASCIIConstants.DefaultMainSuccess, EventLogEntryType.Information, EventConstants.EventCategory.Server, EventId.Server);
             }
             catch (Exception ex)
             {
                 RILCommonDebug.ErrorLog(ex, false);
-                EventLog.WriteError(ServiceName, ASCIIConstants.DefaultMainError, EventLogEntryType.Error, EventConstants.EventCategory.Server, EventId.Info2, ex);
+                EventLog.WriteError(ServiceName, ASCIIConstants.DefaultMainError, EventLogEntryType.Error, EventConstants.EventCategory.Server, EventId.ServerError, ex);
             }
         }
     }

@@ -1,4 +1,4 @@
-namespace skudt2ERrswiDddus0
+namespace EventLogHelpers
 {
     internal static class EventConstants
     {
@@ -19,8 +19,8 @@ namespace skudt2ERrswiDddus0
     internal enum EventId
     {
         Default = (int)EventConstants.EventCategory.Service + 0,
-        Info = (int)EventConstants.EventCategory.Server + 0,
-        Info2 = (int)EventConstants.EventCategory.Server + 1,
+        Server = (int)EventConstants.EventCategory.Server + 0,
+        ServerError = (int)EventConstants.EventCategory.Server + 1,
         ServiceStop = (int)EventConstants.EventCategory.ServiceStop + 0,
         ServiceStopError = (int)EventConstants.EventCategory.ServiceStop + 1
     }
