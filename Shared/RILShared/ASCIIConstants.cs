@@ -16,7 +16,7 @@ namespace Brarenix.Musketeer.Shared.RILShared
         public const string DefaultEnvronmentTerminate = "UnhandledException - IsTerminating:{0}";
 
         /// <summary>{0}: source, {1}: message, {2}: a new line, {3}: the exception.</summary>
-        public const string DefaultServiceStest = "{0}: {1} {2}{3}";
+        public const string DefaultServiceError = "{0}: {1} {2}{3}";
 
         public const string DefaultSVCStart = " initialized successfully";
 

@@ -41,7 +41,7 @@ namespace EventLogHelpers
         {
             // The format string receives four arguments: source, message, a newline and the
             // exception, so its placeholders must stay within indices 0 to 3.
-            eventLog.WriteEntry(string.Format(ASCIIConstants.DefaultServiceStest, source, message, Environment.NewLine, ex), entryType, (int)id, (short)category);
+            eventLog.WriteEntry(string.Format(ASCIIConstants.DefaultServiceError, source, message, Environment.NewLine, ex), entryType, (int)id, (short)category);
         }
     }
 }

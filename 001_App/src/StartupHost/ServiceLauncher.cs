@@ -67,7 +67,7 @@ namespace StartupHost
             }
             
             // Handle managed exceptions
-            ( flattened ).Handle( inner => { RILCommonDebug.ErrorLog(inner, false); return true; } );
+            flattened.Handle( inner => { RILCommonDebug.ErrorLog(inner, false); return true; } );
         }
 
         private static void RegisterExceptionHandlers()
