@@ -1,4 +1,5 @@
 using Brarenix.Bio.Service;
+using Brarenix.Musketeer.Shared.RILShared;
 using System;
 using System.Threading;
 
@@ -27,7 +28,7 @@ namespace Brarenix.Bio.ServerService
 				cts = new CancellationTokenSource();
 				CancellationToken token = cts.Token;
 
-				Brarenix.Musketeer.Shared.RILShared.RILCommonDebug.DBG("AxTraxPro Bio Server " + "28.0.5.2" + ", IP: " + Brarenix.Musketeer.Shared.RILShared.PortListner.GetLocalIP() + " - Starting ...");
+				RILCommonDebug.DBG("AxTraxPro Bio Server " + AxTraxProAssemblyInfo.AssemblyVersion + ", IP: " + PortListner.GetLocalIP() + " - Starting ...");
 
 				BioBootstrapService.BioBootstrap();
 
@@ -37,7 +38,7 @@ namespace Brarenix.Bio.ServerService
 				// which gives the host time to open.
 				Thread.Sleep(10000);
 
-				var manager = Service.BioServiceLocator.Instance.Resolve<ITerminalsManager>();
+				var manager = BioServiceLocator.Instance.Resolve<ITerminalsManager>();
 				manager.Start();
 
 				while (!token.IsCancellationRequested)
@@ -48,22 +49,22 @@ namespace Brarenix.Bio.ServerService
 
 					Thread.Sleep(30000);
 
-					Brarenix.Musketeer.Shared.RILShared.RILCommonDebug.DBG($"Bio Server running ...");
+					RILCommonDebug.DBG("Bio Server running ...");
 				}
 			}
-			catch (System.Threading.Tasks.TaskCanceledException e)
+			catch (System.Threading.Tasks.TaskCanceledException)
 			{
-				Brarenix.Musketeer.Shared.RILShared.RILCommonDebug.DBG($"Bio Server stopped ...");
+				RILCommonDebug.DBG("Bio Server stopped ...");
 			}
 			catch (ThreadAbortException) when (cts == null)
 			{
 				// Stop has run; the runtime aborts the loop's sleep as the process exits.
 				Thread.ResetAbort();
-				Brarenix.Musketeer.Shared.RILShared.RILCommonDebug.DBG($"Bio Server stopped ...");
+				RILCommonDebug.DBG("Bio Server stopped ...");
 			}
 			catch (Exception ex)
 			{
-				Brarenix.Musketeer.Shared.RILShared.RILCommonDebug.ErrorLog(ex);
+				RILCommonDebug.ErrorLog(ex);
 				// Any startup or loop error ends the process immediately, without running finally
 				// blocks or further cleanup.
 				Environment.FailFast("Error running bio server", ex);
@@ -81,7 +82,7 @@ namespace Brarenix.Bio.ServerService
 					return;
 				}
 
-				Brarenix.Musketeer.Shared.RILShared.RILCommonDebug.DBG("WCF hosting stopping ...");
+				RILCommonDebug.DBG("WCF hosting stopping ...");
 
 				// The running loop sees this only when its next sleep ends, so Start can return up
 				// to thirty seconds after Stop.
@@ -89,16 +90,16 @@ namespace Brarenix.Bio.ServerService
 				cts?.Dispose();
 				cts = null;
 
-				Brarenix.Musketeer.Shared.RILShared.RILCommonDebug.DBG("AxTraxPro Bio Server " + "28.0.5.2" + ", IP: " + Brarenix.Musketeer.Shared.RILShared.PortListner.GetLocalIP() + " - Stopping ...");
+				RILCommonDebug.DBG("AxTraxPro Bio Server " + AxTraxProAssemblyInfo.AssemblyVersion + ", IP: " + PortListner.GetLocalIP() + " - Stopping ...");
 
-				var manager = Service.BioServiceLocator.Instance.Resolve<ITerminalsManager>();
+				var manager = BioServiceLocator.Instance.Resolve<ITerminalsManager>();
 				manager.Stop();
 
 				BioServiceHost.Instance.StopHosting();
 			}
 			catch (Exception ex)
 			{
-				Brarenix.Musketeer.Shared.RILShared.RILCommonDebug.ErrorLog(ex);
+				RILCommonDebug.ErrorLog(ex);
 			}
 
 			Stopped = true;

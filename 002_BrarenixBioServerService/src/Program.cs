@@ -45,7 +45,7 @@ namespace Brarenix.Bio.ServerService
 
 				try
 				{
-					RILCommonDebug.DBG("AxTraxPro Server " + "28.0.5.2" + ", IP: " + Brarenix.Musketeer.Shared.RILShared.PortListner.GetLocalIP() + " - Starting ...");
+					RILCommonDebug.DBG("AxTraxPro Server " + AxTraxProAssemblyInfo.AssemblyVersion + ", IP: " + PortListner.GetLocalIP() + " - Starting ...");
 
 					if (args?.Any(arg => arg == "/d") ?? false)
 					{
