@@ -86,8 +86,7 @@ namespace Brarenix.Bio.ServerService
         {
             // The manager receives the delete even if the database delete then returns false.
             UpdateTerminalManager(terminalId, TerminalManagerEvent.Delete);
-            var result = BioDBService.DeleteTerminalByID(terminalId, family);
-            return result;
+            return BioDBService.DeleteTerminalByID(terminalId, family);
         }
 
         public void DownloadTerminal(int terminalId)
@@ -241,15 +240,13 @@ namespace Brarenix.Bio.ServerService
         {
             var lic = DataPoolingService.GetLicenseInfo();
             
-            var bioLic = new BioLicenseInfo
+            return new BioLicenseInfo
             {
                 MaxTerminals = lic.BioTerminals,
                 SupportThirdPartyTerminals = lic.BioThirdPartyHikvision || lic.BioThirdPartyIdemia,
                 SupportThirdPartyHikvisionTerminal = lic.BioThirdPartyHikvision,
                 SupportThirdPartyIdemiaTerminal = lic.BioThirdPartyIdemia
             };
-            
-            return bioLic;
         }
 
         public bool UpdateFingerprint(FingerprintInfo info)

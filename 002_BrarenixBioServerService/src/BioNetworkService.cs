@@ -11,8 +11,7 @@ namespace Brarenix.Bio.ServerService
     {
         public BioNetworkInfo GeTerminalNetworkInfo(string mac)
         {
-            var networkInfo = Network_Bio9000_SDK.Instance.GeTerminalNetworkInfo(mac);
-            return networkInfo;
+            return Network_Bio9000_SDK.Instance.GeTerminalNetworkInfo(mac);
         }
 
         /// <summary>
@@ -22,8 +21,7 @@ namespace Brarenix.Bio.ServerService
         public bool SetTerminalNetworkInfo(string mac, string strTerminalIP, string strSubnet, string strGateway, 
             string strServerIP, int port)
         {
-            var success = Network_Bio9000_SDK.Instance.SetTerminalNetworkInfo(mac, strTerminalIP, strSubnet, strGateway, strServerIP, port);
-            return success;
+            return Network_Bio9000_SDK.Instance.SetTerminalNetworkInfo(mac, strTerminalIP, strSubnet, strGateway, strServerIP, port);
         }
     }
 }

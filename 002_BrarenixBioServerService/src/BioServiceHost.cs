@@ -78,7 +78,7 @@ namespace Brarenix.Bio.ServerService
 						try
 						{
 							RILCommonDebug.ErrorLog(new CommunicationException("Bio server host is faulted"));
-							((ICommunicationObject)bioServiceHost)?.Abort();
+							bioServiceHost.Abort();
 						}
 						catch (Exception ex)
 						{

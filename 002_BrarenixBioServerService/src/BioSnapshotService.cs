@@ -54,8 +54,7 @@ namespace Brarenix.Bio.ServerService
             var folder = Path.Combine(AppDataFolder, BioFolder, ModelFolder(model), MacAddressFolder(mac));
             Directory.CreateDirectory(folder);
 
-            var fileName = Path.Combine(folder, SnapshotFileName(dateTime));
-            return fileName;
+            return Path.Combine(folder, SnapshotFileName(dateTime));
         }
         
         /// <summary>
