@@ -15,7 +15,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// The Bio server's data jobs, through its IBioDBService client and the data service stand-in.
+    /// The Bio server's data calls, through its IBioDBService client and the data service stand-in.
     /// </summary>
     [Collection("servers")]
     public class DataTests
